@@ -1,6 +1,7 @@
 /*
  * Offers a drafted pawn a right-click option to grab the clicked pawn by the tail. The option is
- * suppressed for targets TailGrabUtility marks as friendly and for pairs it rejects as grabbable.
+ * suppressed for targets TailGrabUtility marks as friendly, and disabled with the reason for pairs
+ * it rejects as grabbable.
  * Choosing it queues a TailGrabPawn job that JobDriver_TailGrabPawn runs.
  */
 using RimWorld;
@@ -27,11 +28,11 @@ namespace TailGrab
                 return null;
             }
 
-            // The failure reason from CanTailGrab is discarded, so a rejected target simply shows
-            // no option.
-            if (!TailGrabUtility.CanTailGrab(actor, clickedPawn, out _))
+            // A rejected target shows the option greyed out with CanTailGrab's reason; a null
+            // action makes the entry unclickable.
+            if (!TailGrabUtility.CanTailGrab(actor, clickedPawn, out string reason))
             {
-                return null;
+                return new FloatMenuOption($"{"TailGrab_Label".Translate()}: {reason}", null);
             }
 
             return FloatMenuUtility.DecoratePrioritizedTask(

@@ -31,6 +31,7 @@ namespace TailGrab
         public static ThoughtDef TailGrabPetMoodVictimAdult;
         public static ThoughtDef TailGrabPetMoodVictimYoung;
         public static ThoughtDef TailGrabPetMoodActor;
+        public static InteractionDef PetTail;
 
         static TailGrabDefOf()
         {

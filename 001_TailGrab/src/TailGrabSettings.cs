@@ -12,6 +12,11 @@ namespace TailGrab
         public float carriedOffsetX;
         public float carriedOffsetZ = -0.08f;
 
+        /// <summary>
+        /// The default values, which the drawing patches take as no change.
+        /// </summary>
+        public static readonly TailGrabSettings Defaults = new TailGrabSettings();
+
         public override void ExposeData()
         {
             // These defaults match the field initializers and ResetToDefaults, so all three must

@@ -107,13 +107,22 @@ namespace TailGrab
         /// </summary>
         public static bool CanPetTailDirectly(Pawn actor, Pawn target)
         {
+            return CanPetTailSocially(actor, target)
+                   && actor.CanReach(target, PathEndMode.ClosestTouch, Danger.Deadly);
+        }
+
+        /// <summary>
+        /// The same checks as CanPetTailDirectly but for reach, since a social interaction only runs
+        /// between pawns that are already near each other.
+        /// </summary>
+        public static bool CanPetTailSocially(Pawn actor, Pawn target)
+        {
             return actor != null
                    && target != null
                    && target.RaceProps?.Humanlike == true
                    && actor != target
                    && HasUsableTail(target)
-                   && IsFriendlyTailTarget(actor, target)
-                   && actor.CanReach(target, PathEndMode.ClosestTouch, Danger.Deadly);
+                   && IsFriendlyTailTarget(actor, target);
         }
 
         /// <summary>

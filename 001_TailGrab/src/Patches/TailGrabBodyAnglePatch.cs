@@ -33,6 +33,8 @@ namespace TailGrab.Patches
             // degrees carrying an adult gives +180, and a carrier at 10 degrees carrying a baby
             // gives +35.
             __result += TailGrabUtility.GetVictimVisualRoll(victim) - carrierAngle;
+            // The angle slider turns the pawn by how far it sits from its default.
+            __result += (TailGrabMod.Settings ?? TailGrabSettings.Defaults).carriedAngleOffset - TailGrabSettings.Defaults.carriedAngleOffset;
         }
     }
 }

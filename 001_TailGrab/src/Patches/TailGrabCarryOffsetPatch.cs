@@ -25,6 +25,9 @@ namespace TailGrab.Patches
             var isChild = victim.DevelopmentalStage == DevelopmentalStage.Child;
             carryDrawPos += TailGrabUtility.GetTailGrabOffset(pawn.Rotation, isChild);
             carryDrawPos.y += TailGrabUtility.GetVictimVisualFrontLayerOffset();
+            // The X and Z sliders move the pawn by how far each one sits from its default.
+            var settings = TailGrabMod.Settings ?? TailGrabSettings.Defaults;
+            carryDrawPos += new Vector3(settings.carriedOffsetX - TailGrabSettings.Defaults.carriedOffsetX, 0f, settings.carriedOffsetZ - TailGrabSettings.Defaults.carriedOffsetZ);
         }
     }
 }
