@@ -101,7 +101,6 @@ namespace Verse
         public ThingOwner holdingOwner;
         private IntVec3 positionInt = IntVec3.Invalid;
         private Map mapInt;
-        private bool destroyed;
 
         public bool Spawned => mapInt != null;
 
@@ -109,7 +108,7 @@ namespace Verse
 
         public Map MapHeld => mapInt ?? (ParentHolder as Pawn_CarryTracker)?.pawn.MapHeld;
 
-        public bool Destroyed => destroyed;
+        public bool Destroyed { get; set; }
 
         public IThingHolder ParentHolder => holdingOwner?.Owner;
 
@@ -131,16 +130,6 @@ namespace Verse
         public virtual void DeSpawn(DestroyMode mode = DestroyMode.Vanish)
         {
             mapInt = null;
-        }
-
-        public void Destroy()
-        {
-            if (Spawned)
-            {
-                DeSpawn();
-            }
-
-            destroyed = true;
         }
     }
 
