@@ -1,0 +1,75 @@
+/*
+ * Starts the mod once for all tests as the host program does (Defs, Keyed strings, Harmony
+ * patches), with its settings file in a temporary folder, and gives each test a fresh map.
+ */
+using System;
+using System.IO;
+using System.Linq;
+using TailGrab;
+using TailGrabHost;
+using Verse;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TailGrab.Tests;
+
+public abstract class TailGrabHostTest
+{
+    protected static readonly string RepoRoot = FindRepoRoot();
+
+    static TailGrabHostTest()
+    {
+        GenFilePaths.ConfigFolderPath = Path.Combine(Path.GetTempPath(), "tailgrab-tests-" + Guid.NewGuid().ToString("N"));
+        HostProgram.Load(Path.Combine(RepoRoot, "001_TailGrab"));
+    }
+
+    protected TailGrabHostTest()
+    {
+        HostProgram.NewMap(15, 15);
+        TailGrabMod.Settings.ResetToDefaults();
+        Rand.Seed = 0;
+    }
+
+    /// <summary>
+    /// Runs host commands and returns what the host and the game's log printed.
+    /// </summary>
+    protected static string Run(string script)
+    {
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        try
+        {
+            new HostProgram(output).Run(new StringReader(script));
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+
+        return output.ToString();
+    }
+
+    protected static Pawn Named(string name)
+    {
+        var spawned = Find.CurrentMap.mapPawns.AllPawnsSpawned;
+        return spawned.Concat(spawned.Select(p => p.carryTracker.CarriedThing).OfType<Pawn>()).First(p => p.LabelShort == name);
+    }
+
+    protected static bool HasMemory(Pawn pawn, RimWorld.ThoughtDef def, Pawn other)
+    {
+        return pawn.needs.mood.thoughts.memories.Memories.Any(m => m.def == def && m.otherPawn == other);
+    }
+
+    private static string FindRepoRoot()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir.FullName, "TailGrab.sln")))
+        {
+            dir = dir.Parent;
+        }
+
+        return dir.FullName;
+    }
+}
