@@ -17,8 +17,6 @@ namespace TailGrab.Tests;
 
 public class TailGrabJobsTests : TailGrabHostTest
 {
-    private const string GrabBo = "pawn Ann 2 2 colonist drafted\npawn Bo 6 2 enemy\nmenu Ann 6 2\nchoose 1\n";
-
     [Fact]
     public void Settings_SliderIsSavedAndResetRestoresDefaults()
     {
@@ -147,17 +145,5 @@ public class TailGrabJobsTests : TailGrabHostTest
         TailGrabMod.Settings.carriedOffsetX = 0.3f;
         TailGrabMod.Settings.carriedAngleOffset = 90f;
         AssertDrawn(ann, bo, new Vector3(0.54f, 0.05f + 0.16666667f, -0.08f), 225f);
-    }
-
-    private static void AssertDrawn(Pawn carrier, Pawn carried, Vector3 offset, float angle)
-    {
-        var drawPos = carrier.DrawPos;
-        PawnRenderUtility.CalculateCarriedDrawPos(carrier, carried, ref drawPos);
-        var start = carrier.DrawPos;
-
-        Assert.Equal(offset.x, drawPos.x - start.x, 4);
-        Assert.Equal(offset.y, drawPos.y - start.y, 4);
-        Assert.Equal(offset.z, drawPos.z - start.z, 4);
-        Assert.Equal(angle, carried.Drawer.renderer.BodyAngle(PawnRenderFlags.None), 4);
     }
 }

@@ -5,8 +5,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using RimWorld;
 using TailGrab;
 using TailGrabHost;
+using UnityEngine;
 using Verse;
 using Xunit;
 
@@ -16,6 +18,10 @@ namespace TailGrab.Tests;
 
 public abstract class TailGrabHostTest
 {
+    /// <summary>
+    /// A drafted colonist Ann grabs the enemy Bo by the tail.
+    /// </summary>
+    protected const string GrabBo = "pawn Ann 2 2 colonist drafted\npawn Bo 6 2 enemy\nmenu Ann 6 2\nchoose 1\n";
     protected static readonly string RepoRoot = FindRepoRoot();
 
     static TailGrabHostTest()
@@ -57,9 +63,21 @@ public abstract class TailGrabHostTest
         return spawned.Concat(spawned.Select(p => p.carryTracker.CarriedThing).OfType<Pawn>()).First(p => p.LabelShort == name);
     }
 
-    protected static bool HasMemory(Pawn pawn, RimWorld.ThoughtDef def, Pawn other)
+    protected static bool HasMemory(Pawn pawn, ThoughtDef def, Pawn other)
     {
         return pawn.needs.mood.thoughts.memories.Memories.Any(m => m.def == def && m.otherPawn == other);
+    }
+
+    protected static void AssertDrawn(Pawn carrier, Pawn carried, Vector3 offset, float angle)
+    {
+        var drawPos = carrier.DrawPos;
+        PawnRenderUtility.CalculateCarriedDrawPos(carrier, carried, ref drawPos);
+        var start = carrier.DrawPos;
+
+        Assert.Equal(offset.x, drawPos.x - start.x, 4);
+        Assert.Equal(offset.y, drawPos.y - start.y, 4);
+        Assert.Equal(offset.z, drawPos.z - start.z, 4);
+        Assert.Equal(angle, carried.Drawer.renderer.BodyAngle(PawnRenderFlags.None), 4);
     }
 
     private static string FindRepoRoot()
