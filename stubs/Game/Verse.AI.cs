@@ -459,7 +459,7 @@ namespace Verse.AI
             curDriver = (JobDriver)Activator.CreateInstance(job.def.driverClass);
             curDriver.pawn = pawn;
             curDriver.job = job;
-            Log.Message($"{pawn.LabelShort} starts {job.def.defName}: {job.def.reportString}");
+            Log.Message($"{pawn.LabelShort} starts {job.def.defName}: {job.def.reportString.Replace("TargetA", (job.targetA.Thing as Pawn)?.LabelShort)}");
             if (!curDriver.TryMakePreToilReservations(true))
             {
                 EndCurrentJob(JobCondition.Incompletable);
