@@ -255,7 +255,7 @@ namespace TailGrabHost
             output.WriteLine($"  job: {pawn.jobs.curJob?.def.defName ?? "-"}");
         }
 
-        private static Pawn Named(string name)
+        public static Pawn Named(string name)
         {
             return AllPawns().FirstOrDefault(p => p.LabelShort == name) ?? throw new ArgumentException("no pawn named " + name);
         }

@@ -57,11 +57,7 @@ public abstract class TailGrabHostTest
         return output.ToString();
     }
 
-    protected static Pawn Named(string name)
-    {
-        var spawned = Find.CurrentMap.mapPawns.AllPawnsSpawned;
-        return spawned.Concat(spawned.Select(p => p.carryTracker.CarriedThing).OfType<Pawn>()).First(p => p.LabelShort == name);
-    }
+    protected static Pawn Named(string name) => HostProgram.Named(name);
 
     protected static bool HasMemory(Pawn pawn, ThoughtDef def, Pawn other)
     {
