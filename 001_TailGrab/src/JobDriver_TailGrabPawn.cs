@@ -2,7 +2,8 @@
  * Walks a pawn to a humanlike target with a usable tail and picks the target up into the actor's
  * carry tracker. Before the carry starts, the target is detached from any holder and removed from
  * the map. After the carry, the grab state and grab memories are added only if the actor really
- * holds the target. Otherwise the grab state is cleared and the job ends Incompletable.
+ * holds the target. Otherwise the grab state is cleared and the job ends Incompletable. A refused
+ * carry puts the target back on its cell.
  */
 using System.Collections.Generic;
 using RimWorld;
@@ -60,7 +61,9 @@ namespace TailGrab
 
                 if (!started)
                 {
-                    // A failed carry ends the job as Incompletable.
+                    // A failed carry puts the target back on its cell and ends the job as
+                    // Incompletable.
+                    GenSpawn.Spawn(TargetPawn, TargetPawn.Position, pawn.Map);
                     pawn.jobs.EndCurrentJob(JobCondition.Incompletable);
                 }
             };

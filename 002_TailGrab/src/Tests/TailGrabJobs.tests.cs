@@ -11,6 +11,7 @@ using HarmonyLib;
 using RimWorld;
 using UnityEngine;
 using Verse;
+using Verse.AI;
 using Xunit;
 
 namespace TailGrab.Tests;
@@ -66,6 +67,25 @@ public class TailGrabJobsTests : TailGrabHostTest
         Assert.Same(Named("Ann"), bo.CarriedBy);
         Assert.True(TailGrabUtility.IsTailGrabbed(bo));
         Assert.True(HasMemory(bo, TailGrabDefOf.TailGrabSocialMemory, Named("Ann")));
+    }
+
+    [Fact]
+    public void Grab_RefusedCarryLeavesTheTargetOnTheMap()
+    {
+        Run("pawn Ann 2 2 colonist drafted\npawn Bo 6 2 enemy\npawn Cy 9 9 enemy");
+        var ann = Named("Ann");
+        var bo = Named("Bo");
+        var cy = Named("Cy");
+        cy.DeSpawn();
+        ann.carryTracker.TryStartCarry(cy);
+
+        ann.jobs.TryTakeOrderedJob(JobMaker.MakeJob(TailGrabDefOf.TailGrabPawn, bo));
+        Run("tick 30");
+
+        Assert.Null(ann.jobs.curJob);
+        Assert.True(bo.Spawned);
+        Assert.Equal(new IntVec3(6, 0, 2), bo.Position);
+        Assert.False(TailGrabUtility.IsTailGrabbed(bo));
     }
 
     [Fact]
