@@ -11,7 +11,7 @@ namespace TailGrab
     {
         static HarmonyBootstrap()
         {
-            new Harmony("fenvaza.tailgrab").PatchAll();
+            new Harmony(TailGrabUtility.HarmonyId).PatchAll();
         }
     }
 }
