@@ -135,8 +135,8 @@ namespace TailGrab
                    && (actor.health?.capacities?.CapableOf(PawnCapacityDefOf.Manipulation) ?? false)
                    && carriedPawn != null
                    && IsTailGrabbed(carriedPawn)
-                   && TryGetTailGrabbedCarriedPawn(actor, out var layeredPawn)
-                   && layeredPawn == carriedPawn;
+                   && TryGetTailGrabbedCarriedPawn(actor, out var heldPawn)
+                   && heldPawn == carriedPawn;
         }
 
         public static bool TryGetTailGrabbedPawn(Thing thing, out Pawn pawn)
