@@ -282,7 +282,7 @@ namespace TailGrab
         /// Baby or Child stage gives the young thought. Adults, other stages and a null target all
         /// get the adult one. The release and pet-victim choosers below use the same split.
         /// </summary>
-        public static RimWorld.ThoughtDef GetTailGrabMoodThought(Pawn target)
+        public static ThoughtDef GetTailGrabMoodThought(Pawn target)
         {
             return target != null && target.DevelopmentalStage.Baby()
                    || (target != null && target.DevelopmentalStage == DevelopmentalStage.Child)
@@ -290,7 +290,7 @@ namespace TailGrab
                 : TailGrabDefOf.TailGrabMoodAdult;
         }
 
-        public static RimWorld.ThoughtDef GetTailGrabReleaseMoodThought(Pawn target)
+        public static ThoughtDef GetTailGrabReleaseMoodThought(Pawn target)
         {
             return target != null && target.DevelopmentalStage.Baby()
                    || (target != null && target.DevelopmentalStage == DevelopmentalStage.Child)
@@ -298,7 +298,7 @@ namespace TailGrab
                 : TailGrabDefOf.TailGrabMoodAdultRelease;
         }
 
-        public static RimWorld.ThoughtDef GetPetTailVictimMoodThought(Pawn target)
+        public static ThoughtDef GetPetTailVictimMoodThought(Pawn target)
         {
             return target != null && target.DevelopmentalStage.Baby()
                    || (target != null && target.DevelopmentalStage == DevelopmentalStage.Child)
